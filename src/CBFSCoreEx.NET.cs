@@ -35,6 +35,14 @@ namespace CallbackFS {
             {
             }
 
+            /// <summary>
+            /// CBFS Error object with the message that belongs to the code
+            /// </summary>
+            /// <param name="ErrorCode">Error code</param>
+            public ECBFSError(uint ErrorCode) : this(GetMessageFromErrorCode(ErrorCode), ErrorCode)
+            {
+            }
+
             private void ReleaseResources()
             {
             }
