@@ -565,8 +565,7 @@ namespace CallbackFS
 				MountPoint = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsCreateSimpleSymLink(mStorageID, MountPoint);
  				uint le = Module1.eb();
-				if (String.Compare(MountingPoint, String.Empty) != 0)
-					Marshal.FreeHGlobal((IntPtr)MountPoint);
+				Marshal.FreeHGlobal((IntPtr)MountPoint);
 				if (retval == 0)
 					throw new ECBFSError(le);
 			}
