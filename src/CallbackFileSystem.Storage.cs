@@ -28,7 +28,7 @@ namespace CallbackFS
 				return 0;
 			int count = 0;
 			int retval = Module1.CbFsGetSymLinkCount(mStorageID, &count);
-			uint le = Module1.eb();
+			uint le = Module1.GetLastError();
 			if (retval == 0)
 				throw new ECBFSError(le);
 			return count;
@@ -44,7 +44,7 @@ namespace CallbackFS
 				uint storageID = UInt32.MaxValue;
 				Guid storageGuid = mStorageGuid;
 				int retval = Module1.CbFsCreateStorage((int)mStorageType, mStorageCharacteristics, &storageGuid, &storageID);
-				uint le = Module1.eb();
+				uint le = Module1.GetLastError();
 				if (retval == 0)
 					throw new ECBFSError(le);
 				mStorageID = storageID;
@@ -68,7 +68,7 @@ namespace CallbackFS
 				char* ptrFileSystemName = (char*)nameTmpPtr.ToPointer();
 				int retval = Module1.CbFsRegisterCallback(mStorageID, (uint)Timeout, ptrLicenseKey, GCHandle.ToIntPtr(mCallbackContext).ToPointer(),
 					mMinWorkerThreadCount, mMaxWorkerThreadCount, mProcessRestrictions ? 1 : 0, ptrFileSystemName);
-				uint le = Module1.eb();
+				uint le = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)ptrLicenseKey);
 				Marshal.FreeHGlobal((IntPtr)ptrFileSystemName);
 				if (retval == 0)
@@ -88,7 +88,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.AllocHGlobal(MountingPointBufferLength * sizeof(char));
 				char* ptrMountingPoint = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsGetSymLink(mStorageID, Index, ptrMountingPoint, MountingPointBufferLength, &flags, &luid);
-				uint le = Module1.eb();
+				uint le = Module1.GetLastError();
 				MountingPoint = (retval != 0) ? new String(ptrMountingPoint) : null;
 				Marshal.FreeHGlobal((IntPtr)ptrMountingPoint);
 				if (retval == 0)
@@ -107,7 +107,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(MountingPoint);
 				char* ptrMountingPoint = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsDeleteSymLink(mStorageID, ptrMountingPoint, Flags, &luid);
-				uint le = Module1.eb();
+				uint le = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)ptrMountingPoint);
 				if (retval == 0)
 					throw new ECBFSError(le);

@@ -423,7 +423,7 @@ namespace CallbackFS
                int retval = Module1.CbFsInitialize(ptrProductName);
                 // The last error is read right after the native call and before FreeHGlobal, which
                 // could overwrite the thread's last error. The methods below keep the same order.
-                UInt32 le = Module1.eb();
+                UInt32 le = Module1.GetLastError();
                 Marshal.FreeHGlobal((IntPtr)ptrProductName);
                 if (retval == 0)
                     throw new ECBFSError(le);
@@ -442,7 +442,7 @@ namespace CallbackFS
                 IntPtr tmpPtr = Marshal.StringToHGlobalUni(iconName);
                 char* ptrIconName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsSetIcon(mStorageID, ptrIconName);
-				UInt32 le = Module1.eb();
+				UInt32 le = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)ptrIconName);
 				if (retval == 0)
 					throw new ECBFSError(le);
@@ -453,7 +453,7 @@ namespace CallbackFS
 		{
 			CheckActive();
 			int retval = Module1.CbFsResetIcon(mStorageID);
-            uint le = Module1.eb();
+            uint le = Module1.GetLastError();
             if (retval == 0)
 				throw new ECBFSError(le);
 		}
@@ -511,7 +511,7 @@ namespace CallbackFS
 					Module1.CbFsUnsetStorageDestroyedNotification(mStorageID); 
  					if (Module1.CbFsDestroyStorage(mStorageID) == 0)
 					{
-						uint error = Module1.eb();
+						uint error = Module1.GetLastError();
 						throw new ECBFSError(error);
 					}
 					if (mStorageDestroyedEvent != null)
@@ -539,7 +539,7 @@ namespace CallbackFS
 		{
 			if (Module1.CbFsDeregisterCallback(mStorageID, ForceUnmount ? 1 : 0) == 0)
 			{
-				uint error = Module1.eb();
+				uint error = Module1.GetLastError();
 				throw new ECBFSError(error);
 			}
 		}
@@ -548,7 +548,7 @@ namespace CallbackFS
 		{
 			if (Module1.CbFsDeregisterCallback(mStorageID, 0) == 0)
 			{
-				uint error = Module1.eb();
+				uint error = Module1.GetLastError();
 				throw new ECBFSError(error);
 			}
 		}
@@ -564,7 +564,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(MountingPoint);
 				MountPoint = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsCreateSimpleSymLink(mStorageID, MountPoint);
- 				uint le = Module1.eb();
+ 				uint le = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)MountPoint);
 				if (retval == 0)
 					throw new ECBFSError(le);
@@ -654,7 +654,7 @@ namespace CallbackFS
 
 		public static uint GetLastWin32Error()
 		{
-			uint retval = Module1.eb();
+			uint retval = Module1.GetLastError();
 			return retval;
 		}
 
@@ -671,7 +671,7 @@ namespace CallbackFS
 			{
 				if (Module1.CbFsAddAccessGrantedProcessById(mStorageID, (uint)ProcessId, IncludeChildren ? 1 : 0, (uint)DesiredAccess) == 0)
 				{
-					error = Module1.eb();
+					error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 			}
@@ -681,7 +681,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(ProcessName);
 				nativeProcessName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsAddAccessGrantedProcessByName(mStorageID, nativeProcessName, IncludeChildren ? 1 : 0, (uint)DesiredAccess);
-				error = Module1.eb();
+				error = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)nativeProcessName);
 				if (retval == 0)
 				{
@@ -703,7 +703,7 @@ namespace CallbackFS
 			{
 				if (Module1.CbFsAddAccessDeniedProcessById(mStorageID, (uint)ProcessId, IncludeChildren ? 1 : 0, (uint)DesiredAccess) == 0)
 				{
-					error = Module1.eb();
+					error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 			}
@@ -713,7 +713,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(ProcessName);
                 nativeProcessName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsAddAccessDeniedProcessByName(mStorageID, nativeProcessName, IncludeChildren ? 1 : 0, (uint)DesiredAccess);
-				error = Module1.eb();
+				error = Module1.GetLastError();
                 Marshal.FreeHGlobal((IntPtr)nativeProcessName);
 				if (retval == 0)
 				{
@@ -735,7 +735,7 @@ namespace CallbackFS
 			{
 				if (Module1.CbFsRemoveAccessGrantedProcessById(mStorageID, (uint)ProcessId) == 0)
 				{
-					error = Module1.eb();
+					error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 			}
@@ -745,7 +745,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(ProcessName);
 				nativeProcessName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsRemoveAccessGrantedProcessByName(mStorageID, nativeProcessName);
-				error = Module1.eb();
+				error = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)nativeProcessName);
 				if (retval == 0)
 					throw new ECBFSError(error);
@@ -765,7 +765,7 @@ namespace CallbackFS
 			{
 				if (Module1.CbFsRemoveAccessDeniedProcessById(mStorageID, (uint)ProcessId) == 0)
 				{
-					error = Module1.eb();
+					error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 			}
@@ -775,7 +775,7 @@ namespace CallbackFS
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(ProcessName);
 				nativeProcessName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsRemoveAccessDeniedProcessByName(mStorageID, nativeProcessName);
-				error = Module1.eb();
+				error = Module1.GetLastError();
 				Marshal.FreeHGlobal((IntPtr)nativeProcessName);
 				if (retval == 0)
 					throw new ECBFSError(error);
@@ -814,7 +814,7 @@ namespace CallbackFS
 				}
 				if (0 == Module1.CbFsSetICacheMemoryCacheSize(value))
 				{
-					uint error = Module1.eb();
+					uint error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 			}
@@ -833,7 +833,7 @@ namespace CallbackFS
 					retval = Module1.CbFsSetICachePolicy(mStorageID, 1);
 				else
 					retval = Module1.CbFsClearICachePolicy(mStorageID, 1);
-				uint le = Module1.eb();
+				uint le = Module1.GetLastError();
 				if (retval == 0)
 					throw new ECBFSError(le);
 			}
@@ -852,7 +852,7 @@ namespace CallbackFS
 					retval = Module1.CbFsSetICachePolicy(mStorageID, 2);
 				else
 					retval = Module1.CbFsClearICachePolicy(mStorageID, 2);
-				uint le = Module1.eb();
+				uint le = Module1.GetLastError();
 				if (retval == 0)
 					throw new ECBFSError(le);
 			}
@@ -946,7 +946,7 @@ namespace CallbackFS
 				if (Active)
 					if (Module1.CbFsEnableProcessRestriction(mStorageID, value ? 1 : 0) == 0)
 					{
-						uint le = Module1.eb();
+						uint le = Module1.GetLastError();
 						throw new ECBFSError(le);
                     }
             }
@@ -1123,7 +1123,7 @@ namespace CallbackFS
                     retval = Module1.CbFsDisableMetaDataCache(mStorageID, (value ? 0 : 1));
                 if (retval == 0)
                 {
-                    uint error = Module1.eb();
+                    uint error = Module1.GetLastError();
                     throw new ECBFSError(error);
                 }
                 mMetaDataCacheEnabled = value;
@@ -1148,7 +1148,7 @@ namespace CallbackFS
 					retval = Module1.CbFsDisableICache(mStorageID, (value ? 0 : 1));
 				if (retval == 0)
 				{
-					uint error = Module1.eb();
+					uint error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 				mFileCacheEnabled = value;
@@ -1173,7 +1173,7 @@ namespace CallbackFS
 					retval = Module1.CbFsDisableNonexistentFilesCache(mStorageID, value ? 0 : 1);
 				if (retval == 0)
 				{
-					uint error = Module1.eb();
+					uint error = Module1.GetLastError();
 					throw new ECBFSError(error);
 				}
 				mNonexistentFilesCacheEnabled = value;
@@ -1239,7 +1239,7 @@ namespace CallbackFS
 					}
 					else
 					{
-						uint le = Module1.eb();
+						uint le = Module1.GetLastError();
 						throw new ECBFSError(le);
 					}
 				}

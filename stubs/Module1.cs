@@ -1,7 +1,7 @@
 // Stand-in for the file-system driver's native library, which is a Windows kernel driver and
 // can't be had here. It keeps a small model of storages, mounting points and process lists in
 // memory so the component's code runs; it mounts nothing, and its registration call refuses
-// every key. Status is 1 for success and 0 for failure, with the Win32 code kept per thread for eb().
+// every key. Status is 1 for success and 0 for failure, with the Win32 code kept per thread for GetLastError().
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,7 +71,7 @@ namespace CallbackFS
 			return (Value == null) ? String.Empty : new String(Value);
 		}
 
-		public static uint eb()
+		public static uint GetLastError()
 		{
 			return mLastError;
 		}
