@@ -333,8 +333,8 @@ namespace CallbackFS
 			mStorageGuid = System.Guid.Empty;
 			mStorageID = UInt32.MaxValue;
 			mStorageType = CbFsStorageType.stDisk;
-			// 16 equals scRemovableMedia (0x10), so a new component starts out as removable media.
-			mStorageCharacteristics = 16;
+			// A new component starts out as removable media.
+			mStorageCharacteristics = (int)scRemovableMedia;
 			mSerializeCallbacks = false;
 			mVCB = IntPtr.Zero;
 			mMinWorkerThreadCount = 0;
