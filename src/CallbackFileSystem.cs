@@ -438,8 +438,7 @@ namespace CallbackFS
 			CheckActive();
 			unsafe
 			{
-				String iconName = IconId;
-                IntPtr tmpPtr = Marshal.StringToHGlobalUni(iconName);
+                IntPtr tmpPtr = Marshal.StringToHGlobalUni(IconId);
                 char* ptrIconName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsSetIcon(mStorageID, ptrIconName);
 				UInt32 le = Module1.GetLastError();
@@ -463,8 +462,7 @@ namespace CallbackFS
 		{
 			unsafe
 			{
-				String iconName = IconId;
-				IntPtr tmpPtr = Marshal.StringToHGlobalUni(iconName);
+				IntPtr tmpPtr = Marshal.StringToHGlobalUni(IconId);
 				char* ptrIconName = (char*)tmpPtr.ToPointer();
 				int retval = Module1.CbFsIconInstalled(ptrIconName);
 				Marshal.FreeHGlobal((IntPtr)ptrIconName);
@@ -579,27 +577,24 @@ namespace CallbackFS
 		{
 			UInt32 SymLinkFlags;
 			LUID Luid;
-			String MountingPoint = null;
-			Luid = new LUID();
+			String MountingPoint;
 			GetMountingPoint(Index, out MountingPoint, out SymLinkFlags, out Luid);
-			DeleteMountingPoint(MountingPoint, SymLinkFlags, (object)Luid);
+			DeleteMountingPoint(MountingPoint, SymLinkFlags, Luid);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool IsCBFSVolume(String VolumePath)
 		{
-			bool retval;
 			unsafe
 			{
 				char* Volume = null;
 
 				IntPtr tmpPtr = Marshal.StringToHGlobalUni(VolumePath);
 				Volume = (char*)tmpPtr.ToPointer();
-				bool retCode = (Module1.CbFsIsCallbackFsVolume(Volume) != 0);
+				bool retval = (Module1.CbFsIsCallbackFsVolume(Volume) != 0);
 				Marshal.FreeHGlobal((IntPtr)Volume);
-                retval = retCode;
+				return retval;
 			}
-			return retval;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -612,8 +607,7 @@ namespace CallbackFS
 		public IntPtr GetOriginatorToken()
 		{
 			// Passes mVCB as-is. It stays IntPtr.Zero until the VCB property is assigned.
-			IntPtr retval = (IntPtr)Module1.CbFsGetOriginatorToken((CBFS_VCB *)((IntPtr)mVCB).ToPointer());
-			return retval;
+			return (IntPtr)Module1.CbFsGetOriginatorToken((CBFS_VCB *)mVCB.ToPointer());
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -630,8 +624,7 @@ namespace CallbackFS
 		{
 			CheckActive();
 			// Uses the same mVCB as GetOriginatorToken, so VCB must be assigned before calling.
-			bool retval = (Module1.CbFsResetTimeout((CBFS_VCB*)((IntPtr)mVCB).ToPointer(), (uint)Timeout) != 0);
- 			return retval;
+			return (Module1.CbFsResetTimeout((CBFS_VCB*)mVCB.ToPointer(), (uint)Timeout) != 0);
   		}
 
 		/// <summary>
@@ -654,8 +647,7 @@ namespace CallbackFS
 
 		public static uint GetLastWin32Error()
 		{
-			uint retval = Module1.GetLastError();
-			return retval;
+			return Module1.GetLastError();
 		}
 
 		unsafe
@@ -942,7 +934,7 @@ namespace CallbackFS
 			{
 				// The field is written before the native call, so a failed call still leaves the
 				// new value stored. When the storage is inactive, the value is only kept.
-				mProcessRestrictions = (value == true) ? true : false;
+				mProcessRestrictions = value;
 				if (Active)
 					if (Module1.CbFsEnableProcessRestriction(mStorageID, value ? 1 : 0) == 0)
 					{
