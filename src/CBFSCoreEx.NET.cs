@@ -105,8 +105,7 @@ namespace CallbackFS {
     default:
         // The uint is cast to int, so codes above int.MaxValue become negative before the system
         // lookup.
-        System.ComponentModel.Win32Exception win = new System.ComponentModel.Win32Exception((int)ErrorCode);
-        return win.Message;
+        return new System.ComponentModel.Win32Exception((int)ErrorCode).Message;
     }
             }
 
