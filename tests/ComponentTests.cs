@@ -5,7 +5,7 @@ using Xunit;
 namespace CallbackFS.Tests
 {
 	/// <summary>
-	/// The jobs that need no storage.
+	/// What the component does without a storage.
 	/// </summary>
 	public class ComponentTests
 	{

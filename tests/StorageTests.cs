@@ -5,7 +5,7 @@ using Xunit;
 namespace CallbackFS.Tests
 {
 	/// <summary>
-	/// The storage jobs. The stand-in's tables are shared by tests that run in parallel, so each
+	/// What the component does with a storage. The stand-in's tables are shared by tests that run in parallel, so each
 	/// test uses mounting-point names of its own.
 	/// </summary>
 	public class StorageTests
