@@ -5,8 +5,8 @@ using Xunit;
 namespace CallbackFS.Tests
 {
 	/// <summary>
-	/// What the component does with a storage. The stand-in's tables are shared by tests that run in parallel, so each
-	/// test uses mounting-point names of its own.
+	/// What the component does with a storage. The stand-in's tables are shared by tests that run
+	/// in parallel, so each test uses mounting-point names of its own.
 	/// </summary>
 	public class StorageTests
 	{
